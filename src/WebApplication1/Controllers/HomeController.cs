@@ -1,0 +1,146 @@
+using Eyewear_Store_System.Models;
+using Microsoft.AspNet.Identity;
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using WebApplication1.Models;
+
+namespace WebApplication1.Controllers
+{
+    public class HomeController : Controller
+    {
+        private ApplicationDbContext db = new ApplicationDbContext();
+        public ActionResult Index()
+        {
+            var userId = User.Identity.GetUserId();
+            if (userId != null)
+            {
+                if (Session["cart"] == null)
+                {
+                    var status = Order.AllStatus[1];
+                    var cart = db.Orders.Where(a => a.UserId == userId && a.Status == status).ToList();
+                    if (cart.Count() == 0)
+                    {
+                        Session["count"] = null;
+                    }
+                    else
+                    {
+                        Session["count"] = cart.Count();
+                    }
+                }
+                if (Session["count"] != null && (int)Session["count"] == 0)
+                {
+                    Session["count"] = null;
+                }
+            }
+            return View(db.Categories.ToList());
+        }
+        public ActionResult About()
+        {
+            return View();
+        }
+        [HttpGet]
+        public ActionResult Contact()
+        {
+            return View();
+        }
+        [HttpPost]
+        public ActionResult Contact(ContactModel contact)
+        {
+            if (ModelState.IsValid)
+            {
+                System.Net.Mail.MailMessage m = new System.Net.Mail.MailMessage();
+                System.Net.NetworkCredential loginInfo = new System.Net.NetworkCredential("orders@shop.example", "SMTP_PASSWORD");
+                m.From = new System.Net.Mail.MailAddress(contact.Email);
+                m.To.Add(new System.Net.Mail.MailAddress("orders@shop.example"));
+                m.Subject = contact.Subject;
+                m.IsBodyHtml = true;
+                string body = "Name : " + contact.Name + "<br>"
+                    + "Email : " + contact.Email + "<br>"
+                    + "Subject : " + contact.Subject + "<br>"
+                    + "content : " + contact.Message + "";
+                m.Body = body;
+                System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient("smtp.gmail.com", 587);
+                smtp.EnableSsl = true;
+                smtp.Credentials = loginInfo;
+                try
+                {
+                    smtp.Send(m);
+                    ViewBag.Result = "Sent";
+                    return View();
+                }
+                catch
+                {
+                    ViewBag.Result = "Error";
+                    return View();
+                }
+            }
+            return View(contact);
+        }
+        public ActionResult Buy()
+        {
+            var ItemId = (int)Session["ItemId"];
+            ViewBag.ItemImage = db.Items.Find(ItemId).ItemImage;
+            ViewBag.ItemPrice = db.Items.Find(ItemId).Price;
+            var BranchesIds = db.Quantities.Where(a => a.ItemId == ItemId).Select(a => a.BranchId).ToList();
+            var branches = db.Branches.Where(a => BranchesIds.Contains(a.Id));
+            ViewBag.BranchId = new SelectList(branches, "Id", "BranchName");
+            return View();
+        }
+        [HttpPost]
+        [Authorize]
+        public ActionResult Buy(Order order)
+        {
+            var userId = User.Identity.GetUserId();
+            int ItemId = (int)Session["ItemId"];
+            order.ItemId = ItemId;
+            order.UserId = userId;
+            order.Date = DateTime.Now;
+            order.Price = order.Quantity * db.Items.Find(ItemId).Price;
+            order.Status = Order.AllStatus[2];
+            Session["Order"] = order;
+
+            var item = db.Items.Find(order.ItemId);
+            ViewBag.Amount = order.Price * 100;
+            ViewBag.Name = "Pay" + order.Price + "$";
+            ViewBag.Description = item.Color + " " + item.ItemType.CategoryName + " " + item.BrandName;
+            ViewBag.Result = "click the button to pay for your order";
+            // branches that stock the ordered item
+            var BranchesIds = db.Quantities.Where(a => a.ItemId == ItemId).Select(a => a.BranchId).ToList();
+            var branches = db.Branches.Where(a => BranchesIds.Contains(a.Id));
+            ViewBag.BranchId = new SelectList(branches, "Id", "BranchName", order.BranchId);
+            return View();
+        }
+        [Authorize]
+        public ActionResult Pay()
+        {
+            Order order = (Order)Session["Order"];
+            db.Orders.Add(order);
+            var q = db.Quantities.Where(a => a.ItemId == order.ItemId && a.BranchId == order.BranchId).SingleOrDefault();
+            q.ItemQuantity -= order.Quantity;
+            db.SaveChanges();
+            SendMail(order.Id, order.UserId);
+            ViewBag.Result = "Added";
+            return View("Buy");
+        }
+        public void SendMail(int orderId, string userId)
+        {
+            var user = db.Users.Find(userId);
+            System.Net.Mail.MailMessage m = new System.Net.Mail.MailMessage();
+            System.Net.NetworkCredential loginInfo = new System.Net.NetworkCredential("orders@shop.example", "SMTP_PASSWORD");
+            m.From = new System.Net.Mail.MailAddress("orders@shop.example");
+            m.To.Add(new System.Net.Mail.MailAddress(user.Email));
+            m.Subject = "Your order details";
+            m.IsBodyHtml = true;
+            string body = "Your order number is: " + orderId + ""
+                + "<br>You can check your order status from your account"
+                + "<br>Thanks for your shopping.";
+            m.Body = body;
+            System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient("smtp.gmail.com", 587);
+            smtp.EnableSsl = true;
+            smtp.Credentials = loginInfo;
+            smtp.Send(m);
+        }
+    }
+}
