@@ -338,8 +338,7 @@ namespace Eyewear_Store_System.Controllers
             mail.IsBodyHtml = true;
             string body = "You can check your orders status from your account<br>" + "Thanks for your shopping.";
             mail.Body = body;
-            SmtpClient smtp = new SmtpClient("smtp.gmail.com", 587);
-            smtp.EnableSsl = true;
+            SmtpClient smtp = new SmtpClient();
             smtp.Credentials = cred;
             smtp.Send(mail);
         }

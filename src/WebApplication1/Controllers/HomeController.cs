@@ -61,8 +61,7 @@ namespace WebApplication1.Controllers
                     + "Subject : " + contact.Subject + "<br>"
                     + "content : " + contact.Message + "";
                 m.Body = body;
-                System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient("smtp.gmail.com", 587);
-                smtp.EnableSsl = true;
+                System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient();
                 smtp.Credentials = loginInfo;
                 try
                 {
@@ -137,8 +136,7 @@ namespace WebApplication1.Controllers
                 + "<br>You can check your order status from your account"
                 + "<br>Thanks for your shopping.";
             m.Body = body;
-            System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient("smtp.gmail.com", 587);
-            smtp.EnableSsl = true;
+            System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient();
             smtp.Credentials = loginInfo;
             smtp.Send(m);
         }

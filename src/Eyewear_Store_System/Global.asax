@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Eyewear_Store_System.MvcApplication" Language="C#" %>
