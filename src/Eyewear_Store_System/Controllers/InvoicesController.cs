@@ -37,6 +37,7 @@ namespace Eyewear_Store_System.Controllers
         public ActionResult Create()
         {
             ViewBag.BranchId = new SelectList(db.Branches, "Id", "BranchName");
+            ViewBag.InsuranceId = new SelectList(db.Insurances, "Id", "Description");
             return View();
         }
 
