@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -46,9 +47,29 @@ namespace Eyewear_Store_System.Tests
             return Read(client.PostAsync(path, new FormUrlEncodedContent(form)).Result);
         }
 
-        public static string Token(string html)
+        // Buys an item now and pays for it; returns the order's number, the last of My orders
+        public string BuyNow(int itemId, int quantity, int branchId)
         {
-            return Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            Get("/Items/Details/" + itemId);
+            Post("/Home/Buy", "Quantity", quantity.ToString(), "BranchId", branchId.ToString());
+            Get("/Home/Pay");
+            return Rows(Get("/Orders/GetOrdersByUser")).Last().Split('|')[0];
+        }
+
+        // The cells of each table row, joined by |, tags left out
+        public static List<string> Rows(string html)
+        {
+            return Regex.Matches(html, "<tr>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
+                .Select(tr => string.Join("|", Regex.Matches(tr.Groups[1].Value, "<td>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
+                    .Select(td => Regex.Replace(Regex.Replace(td.Groups[1].Value, "<[^>]+>", ""), "\\s+", " ").Trim())))
+                .Where(row => row != "").ToList();
+        }
+
+        // The names and values of a page's inputs, hidden ones and the anti-forgery token included
+        public static List<string> Fields(string html)
+        {
+            return Regex.Matches(html, "<input [^>]*name=\"([^\"]+)\" [^>]*value=\"([^\"]*)\"").Cast<Match>()
+                .SelectMany(m => new[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) }).ToList();
         }
 
         private string Read(HttpResponseMessage response)
