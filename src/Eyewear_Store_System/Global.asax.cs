@@ -10,7 +10,6 @@ namespace Eyewear_Store_System
         protected void Application_Start()
         {
             Database.SetInitializer(new ApplicationDbInitializer());
-            RouteTable.Routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
             RouteTable.Routes.MapRoute(
                 name: "Default",
                 url: "{controller}/{action}/{id}",
