@@ -72,6 +72,12 @@ namespace Eyewear_Store_System.Tests
                 .SelectMany(m => new[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) }).ToList();
         }
 
+        // A page's first anti-forgery token, as a field to post
+        public static string[] Token(string html)
+        {
+            return new[] { "__RequestVerificationToken", Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value };
+        }
+
         private string Read(HttpResponseMessage response)
         {
             Path = response.RequestMessage.RequestUri.AbsolutePath;

@@ -42,7 +42,9 @@ namespace Eyewear_Store_System.Controllers
         }
 
         // POST: Invoices/Create
+        [Authorize(Roles = "Admins , Employees")]
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Create(string invoicejs)
         {
             string id = User.Identity.GetUserId();
@@ -98,7 +100,7 @@ namespace Eyewear_Store_System.Controllers
                                                  Price = a.Price,
                                                  Id = a.Id,
                                                  Color=a.Color,
-                                                 ItemType =a.ItemType.CategoryName}).SingleOrDefault();
+                                                 ItemType =a.ItemType.CategoryName}).OrderBy(a => a.ModelNumber.Length).FirstOrDefault();
 
             string resultText = Newtonsoft.Json.JsonConvert.SerializeObject(my_items, Formatting.None,
                          new JsonSerializerSettings()
@@ -128,7 +130,7 @@ namespace Eyewear_Store_System.Controllers
                 BranchName = a.Branch.BranchName,
                 InsuranceDescription = a.Insurance.Description
             }).SingleOrDefault();
-            
+            if (invoice == null) return Content("null", "application/json");
             var eyes = db.EyePrescriptions.Where(a => a.InvoiceId == id);
             var eyesresult = eyes.Select( a=> new { EyeId = a.Id,
                                                     Sphere =a.Sphere,
@@ -173,8 +175,10 @@ namespace Eyewear_Store_System.Controllers
             return Content(resultText, "application/json");
         }
         
-        // GET: Invoices/Delete/5
+        // POST: Invoices/Delete/5
         [Authorize(Roles = "Admins")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(int? id)
         {
             if (id == null)
@@ -250,17 +254,17 @@ namespace Eyewear_Store_System.Controllers
                 invoices = db.Invoices.Where(a => a.BranchId == User_BranchId && 
                                                     a.ClientName.Contains(DbQuery_ClientName) && 
                                                     a.ClientPhoneNumber.Contains(DbQuery_ClientPhone) && 
-                                                    a.Insurance.Id.ToString().Contains(DbQuery_InsuranceId)
+                                                    (DbQuery_InsuranceId == "" || a.Insurance.Id.ToString() == DbQuery_InsuranceId)
                                                     && DbQuery_InvoiceIds.Contains(a.Id)
                                                     && a.Date > fDate && a.Date < tDate).ToList();
             }
             else
             {
                 DbQuery_BranchId = BranchId;
-                invoices = db.Invoices.Where(a => a.BranchId.ToString().Contains(DbQuery_BranchId) && 
+                invoices = db.Invoices.Where(a => (DbQuery_BranchId == "" || a.BranchId.ToString() == DbQuery_BranchId) && 
                                                     a.ClientName.Contains(DbQuery_ClientName) && 
                                                     a.ClientPhoneNumber.Contains(DbQuery_ClientPhone) && 
-                                                    a.Insurance.Id.ToString().Contains(DbQuery_InsuranceId)
+                                                    (DbQuery_InsuranceId == "" || a.Insurance.Id.ToString() == DbQuery_InsuranceId)
                                                     && DbQuery_InvoiceIds.Contains(a.Id)
                                                     && a.Date > fDate && a.Date < tDate).ToList();
             }
