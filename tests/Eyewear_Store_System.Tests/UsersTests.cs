@@ -36,12 +36,13 @@ namespace Eyewear_Store_System.Tests
             Assert.AreEqual("/ApplicationUsers", admin.Path);
             string id = Id(Search(admin, name), name);
             var form = Site.Fields(admin.Get("/ApplicationUsers/Edit/" + id));
+            admin.Get("/ApplicationUsers/Edit/" + Id(Search(admin, "employee"), "employee"));
             StringAssert.Contains("Edited", admin.Post("/ApplicationUsers/Edit/" + id, form.Concat(new[] { "BranchId", "2", "UserType", "Admins" }).ToArray()));
             Assert.That(Site.Rows(Search(admin, name)), Has.Some.StartWith(name + "|" + name + "@shop.example|555|Riverside|"));
 
             var promoted = Site.SignedIn(name, "Staff123");
-            promoted.Get("/Orders/Delete/0");
-            Assert.AreEqual(System.Net.HttpStatusCode.NotFound, promoted.Status);
+            promoted.Get("/ApplicationUsers/Edit/" + id);
+            Assert.AreEqual("/ApplicationUsers/Edit/" + id, promoted.Path);
         }
 
         [Test]
@@ -52,12 +53,17 @@ namespace Eyewear_Store_System.Tests
             var admin = Site.SignedIn("admin", "Admin123");
             string id = Id(Search(admin, name), name);
             var employee = Site.SignedIn("employee", "Employee123");
+            var token = Site.Token(employee.Get("/Invoices/Create"));
+            employee.Get("/ApplicationUsers/Edit/" + id);
+            Assert.AreEqual("/Account/Login", employee.Path);
             foreach (string action in new[] { "Edit", "Delete" })
             {
-                employee.Get("/ApplicationUsers/" + action + "/" + id);
+                employee.Post("/ApplicationUsers/" + action + "/" + id, token.Concat(new[] { "Id", id, "UserName", name, "UserType", "Admins" }).ToArray());
                 Assert.AreEqual("/Account/Login", employee.Path);
             }
-            StringAssert.Contains("Deleted", admin.Get("/ApplicationUsers/Delete/" + id));
+            admin.Get("/ApplicationUsers/Delete/" + id);
+            Assert.That(Site.Rows(Search(admin, name)), Has.Count.EqualTo(1));
+            StringAssert.Contains("Deleted", admin.Post("/ApplicationUsers/Delete/" + id, Site.Token(Search(admin, name))));
             Assert.That(Site.Rows(Search(admin, name)), Is.Empty);
         }
     }

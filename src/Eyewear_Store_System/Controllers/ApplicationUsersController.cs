@@ -49,11 +49,11 @@ namespace Eyewear_Store_System.Controllers
             {
                 return HttpNotFound();
             }
-            Session["Password"] = applicationUser.PasswordHash;
-            Session["SecurityStamp"] = applicationUser.SecurityStamp;
+            Session["Password" + id] = applicationUser.PasswordHash;
+            Session["SecurityStamp" + id] = applicationUser.SecurityStamp;
             IdentityUserRole UserRole = applicationUser.Roles.SingleOrDefault();
-            var roleName = db.Roles.Find(UserRole.RoleId).Name;
-            Session["OldRoleName"] = roleName;
+            var roleName = UserRole == null ? null : db.Roles.Find(UserRole.RoleId).Name;
+            Session["OldRoleName" + id] = roleName;
             var Branches = new SelectList(db.Branches, "Id", "BranchName", applicationUser.BranchId).ToList();
             Branches.Insert(0, new SelectListItem { Text = "No Branch", Value = ""});
             ViewBag.BranchId = Branches;
@@ -62,19 +62,20 @@ namespace Eyewear_Store_System.Controllers
         }
 
         // POST: ApplicationUsers/Edit/5
+        [Authorize(Roles = "Admins")]
         [HttpPost]
         [ValidateAntiForgeryToken]
         public ActionResult Edit(ApplicationUser applicationUser , string UserType)
         {
             UserManager<ApplicationUser> userManager = new UserManager<ApplicationUser>(new UserStore<ApplicationUser>(db));
-            string roleName = Session["OldRoleName"].ToString();
+            string roleName = (string)Session["OldRoleName" + applicationUser.Id];
             if (ModelState.IsValid)
             {
-                applicationUser.PasswordHash = Session["Password"].ToString();
-                applicationUser.SecurityStamp = Session["SecurityStamp"].ToString();
+                applicationUser.PasswordHash = Session["Password" + applicationUser.Id].ToString();
+                applicationUser.SecurityStamp = Session["SecurityStamp" + applicationUser.Id].ToString();
                 db.Entry(applicationUser).State = EntityState.Modified;
                 db.SaveChanges();
-                userManager.RemoveFromRole(applicationUser.Id, roleName);//Old Role
+                if (roleName != null) userManager.RemoveFromRole(applicationUser.Id, roleName);//Old Role
                 userManager.AddToRole(applicationUser.Id, UserType);//New Role
                 ViewBag.Result = "Edited";
                 return View("Index");
@@ -87,7 +88,9 @@ namespace Eyewear_Store_System.Controllers
         }
 
         [Authorize(Roles = "Admins")]
-        // GET: ApplicationUsers/Delete/5
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        // POST: ApplicationUsers/Delete/5
         public ActionResult Delete(string id)
         {
             if (id == null)
