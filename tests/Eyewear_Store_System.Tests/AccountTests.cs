@@ -9,8 +9,8 @@ namespace Eyewear_Store_System.Tests
         {
             var admin = Site.SignedIn("admin", "Admin123");
             StringAssert.Contains("Sign out", admin.Get("/"));
-            admin.Get("/Orders/Delete/0");
-            Assert.AreEqual("/Orders/Delete/0", admin.Path);
+            admin.Get("/ApplicationUsers/Edit/0");
+            Assert.AreEqual("/ApplicationUsers/Edit/0", admin.Path);
             Assert.AreEqual(System.Net.HttpStatusCode.NotFound, admin.Status);
         }
 
@@ -28,7 +28,7 @@ namespace Eyewear_Store_System.Tests
             string userName;
             var customer = Site.NewCustomer(out userName);
             StringAssert.Contains(userName + " <a href=\"/Account/LogOff\">Sign out</a>", customer.Get("/"));
-            customer.Get("/Orders/Delete/0");
+            customer.Get("/ApplicationUsers/Edit/0");
             Assert.AreEqual("/Account/Login", customer.Path);
         }
     }

@@ -45,12 +45,14 @@ namespace Eyewear_Store_System.Tests
             string name;
             var number = Site.NewCustomer(out name).BuyNow(2, 1, 1);
             var employee = Site.SignedIn("employee", "Employee123");
-            employee.Get("/Orders/Delete/" + number);
+            employee.Post("/Orders/Delete/" + number, Site.Token(employee.Get("/Orders/Edit/" + number)));
             Assert.AreEqual("/Account/Login", employee.Path);
             Assert.That(Search(employee, name), Has.Count.EqualTo(1));
 
             var admin = Site.SignedIn("admin", "Admin123");
-            StringAssert.Contains("Deleted", admin.Get("/Orders/Delete/" + number));
+            admin.Get("/Orders/Delete/" + number);
+            Assert.That(Search(admin, name), Has.Count.EqualTo(1));
+            StringAssert.Contains("Deleted", admin.Post("/Orders/Delete/" + number, Site.Token(admin.Get("/Orders/Edit/" + number))));
             Assert.That(Search(admin, name), Is.Empty);
         }
     }

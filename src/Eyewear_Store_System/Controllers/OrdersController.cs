@@ -92,8 +92,10 @@ namespace Eyewear_Store_System.Controllers
             return View(order);
         }
 
-        // GET: Orders/Delete/5
+        // POST: Orders/Delete/5
         [Authorize(Roles = "Admins")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Delete(int? id)
         {
             if (id == null)
@@ -158,7 +160,7 @@ namespace Eyewear_Store_System.Controllers
             else
             {
 
-               orders = db.Orders.Where(a => a.BranchId.ToString().Contains(BranchId) &&  a.User.UserName.Contains(UserName) && a.Item.ModelNumber.Contains(ModelNumber) && a.Status.Contains(AllStatus) && (OrderIds.Contains(a.Id)) && a.Date > fDate && a.Date < tDate).ToList();
+               orders = db.Orders.Where(a => (BranchId == "" || a.BranchId.ToString() == BranchId) &&  a.User.UserName.Contains(UserName) && a.Item.ModelNumber.Contains(ModelNumber) && a.Status.Contains(AllStatus) && (OrderIds.Contains(a.Id)) && a.Date > fDate && a.Date < tDate).ToList();
             }
 
              
@@ -169,6 +171,15 @@ namespace Eyewear_Store_System.Controllers
         
             ViewBag.AllStatus = new SelectList(Order.AllStatus);
             return View("Index", orders);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
     }
