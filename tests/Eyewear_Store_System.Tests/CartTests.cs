@@ -49,6 +49,8 @@ namespace Eyewear_Store_System.Tests
         {
             string name;
             var customer = Site.NewCustomer(out name);
+            customer.Get("/Cart/BuyCart");
+            Assert.AreEqual("/Cart/MyCart", customer.Path);
             Add(customer, 1, "1", "1");
             Add(customer, 5, "2", "2");
             var page = customer.Get("/Cart/BuyCart");
@@ -56,6 +58,8 @@ namespace Eyewear_Store_System.Tests
             StringAssert.Contains("Pay 180$", page);
             StringAssert.Contains("order is placed", customer.Get("/Cart/Pay"));
             StringAssert.Contains("To: " + name + "@mail.example", Site.MailLog);
+            customer.Get("/Cart/Pay");
+            Assert.AreEqual("/Cart/MyCart", customer.Path);
             StringAssert.Contains("Your cart is empty.", customer.Get("/Cart/MyCart"));
             var orders = Site.Rows(customer.Get("/Orders/GetOrdersByUser"));
             Assert.That(orders.Select(row => row.Substring(row.IndexOf('|', row.IndexOf('|') + 1))),

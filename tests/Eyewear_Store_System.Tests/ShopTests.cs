@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using NUnit.Framework;
 
@@ -11,12 +12,18 @@ namespace Eyewear_Store_System.Tests
         {
             string name;
             var customer = Site.NewCustomer(out name);
+            customer.Get("/Home/Buy");
+            Assert.AreEqual("/", customer.Path);
             customer.Get("/Items/Details/2");
             Assert.AreEqual("/Home/Buy", customer.Path);
+            StringAssert.Contains("Not enough in stock", customer.Post("/Home/Buy", "Quantity", "1000", "BranchId", "2"));
+            customer.Get("/Home/Pay");
+            Assert.AreEqual("/", customer.Path);
             StringAssert.Contains("Pay190$", customer.Post("/Home/Buy", "Quantity", "2", "BranchId", "2"));
             StringAssert.Contains("order is placed", customer.Get("/Home/Pay"));
+            customer.Get("/Home/Pay");
             var number = Regex.Match(Site.MailLog, "To: " + name + "@mail.example[\\s\\S]*?Your order number is: (\\d+)").Groups[1].Value;
-            Assert.That(Site.Rows(customer.Get("/Orders/GetOrdersByUser")), Has.Some.Match("^" + number + @"\|.*\|EG-202\|2\|190\$\|Riverside\|Paid$"));
+            StringAssert.IsMatch("^" + number + @"\|.*\|EG-202\|2\|190\$\|Riverside\|Paid$", Site.Rows(customer.Get("/Orders/GetOrdersByUser")).Single());
         }
 
         [Test]

@@ -25,6 +25,7 @@ namespace Eyewear_Store_System.Controllers
         {
             string uid = User.Identity.GetUserId();
 
+            if (Session["ItemId"] == null) return RedirectToAction("Index", "Home");
             int ItemId = (int)Session["ItemId"];
             Order order = new Order();
             order.ItemId = ItemId;
@@ -102,6 +103,7 @@ namespace Eyewear_Store_System.Controllers
 
         public ActionResult Delete(int ItemId)
         {
+            if (Session["cart"] == null) return RedirectToAction("MyCart");
 
             List<Order> Cart = (List<Order>)Session["cart"];
             Cart.RemoveAll(a => a.ItemId == ItemId);
@@ -141,6 +143,7 @@ namespace Eyewear_Store_System.Controllers
 
         public ActionResult Edit(int ItemId)
         {
+            if (Session["cart"] == null) return RedirectToAction("MyCart");
             List<Order> Cart = (List<Order>)Session["cart"];
             Session["ItemId"] = ItemId;
             Order toReturn = Cart.Find(a => a.ItemId == ItemId);
@@ -159,6 +162,7 @@ namespace Eyewear_Store_System.Controllers
         [HttpPost]
         public ActionResult Edit(Order myOrder)
         {
+            if (Session["cart"] == null) return RedirectToAction("MyCart");
             string uid = User.Identity.GetUserId();
 
             int ItemId = (int)Session["ItemId"];
@@ -186,6 +190,7 @@ namespace Eyewear_Store_System.Controllers
         [Authorize]
         public ActionResult Save(string source = "save")
         {
+            if (Session["cart"] == null) return RedirectToAction("MyCart");
             List<Order> Cart = (List<Order>)Session["cart"];
 
             string UserId = User.Identity.GetUserId();
@@ -297,11 +302,17 @@ namespace Eyewear_Store_System.Controllers
         [Authorize]
         public ActionResult BuyCart()
         {
+            if (Session["cart"] == null) return RedirectToAction("MyCart");
             List<Order> Cart = (List<Order>)Session["cart"];
             double total = 0;
             foreach (Order item in Cart)
             {
                 total += item.Price;
+                if (!db.Quantities.Any(a => a.ItemId == item.ItemId && a.BranchId == item.BranchId && a.ItemQuantity >= item.Quantity))
+                {
+                    ViewBag.Result = "Not enough in stock at branch " + item.BranchId + " for item " + item.ItemId + ".";
+                    return View("MyCart", Cart);
+                }
             }
 
             ViewBag.Amount = (total) * 100;
@@ -315,6 +326,7 @@ namespace Eyewear_Store_System.Controllers
         [Authorize]
         public ActionResult Pay()
         {
+            if (Session["cart"] == null) return RedirectToAction("MyCart");
             Save("pay");
             SendMail(User.Identity.GetUserId());
 
@@ -331,7 +343,7 @@ namespace Eyewear_Store_System.Controllers
         {
             ApplicationUser user = db.Users.Find(userId);
             MailMessage mail = new MailMessage();
-            NetworkCredential cred = new NetworkCredential("shop.mailer@mail.example", "SMTP_PASSWORD");
+            NetworkCredential cred = new NetworkCredential("shop.mailer@mail.example", System.Web.Configuration.WebConfigurationManager.AppSettings["ShopMailerPassword"]);
             mail.From = new MailAddress("shop.mailer@mail.example");
             mail.To.Add(new MailAddress(user.Email));
             mail.Subject = "Your order details";
@@ -341,6 +353,16 @@ namespace Eyewear_Store_System.Controllers
             SmtpClient smtp = new SmtpClient();
             smtp.Credentials = cred;
             smtp.Send(mail);
+            smtp.Dispose();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 

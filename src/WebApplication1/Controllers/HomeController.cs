@@ -51,7 +51,7 @@ namespace WebApplication1.Controllers
             if (ModelState.IsValid)
             {
                 System.Net.Mail.MailMessage m = new System.Net.Mail.MailMessage();
-                System.Net.NetworkCredential loginInfo = new System.Net.NetworkCredential("orders@shop.example", "SMTP_PASSWORD");
+                System.Net.NetworkCredential loginInfo = new System.Net.NetworkCredential("orders@shop.example", System.Web.Configuration.WebConfigurationManager.AppSettings["OrdersMailPassword"]);
                 m.From = new System.Net.Mail.MailAddress(contact.Email);
                 m.To.Add(new System.Net.Mail.MailAddress("orders@shop.example"));
                 m.Subject = contact.Subject;
@@ -66,6 +66,7 @@ namespace WebApplication1.Controllers
                 try
                 {
                     smtp.Send(m);
+                    smtp.Dispose();
                     ViewBag.Result = "Sent";
                     return View();
                 }
@@ -79,6 +80,7 @@ namespace WebApplication1.Controllers
         }
         public ActionResult Buy()
         {
+            if (Session["ItemId"] == null) return RedirectToAction("Index");
             var ItemId = (int)Session["ItemId"];
             ViewBag.ItemImage = db.Items.Find(ItemId).ItemImage;
             ViewBag.ItemPrice = db.Items.Find(ItemId).Price;
@@ -92,12 +94,19 @@ namespace WebApplication1.Controllers
         public ActionResult Buy(Order order)
         {
             var userId = User.Identity.GetUserId();
+            if (Session["ItemId"] == null) return RedirectToAction("Index");
             int ItemId = (int)Session["ItemId"];
             order.ItemId = ItemId;
             order.UserId = userId;
             order.Date = DateTime.Now;
             order.Price = order.Quantity * db.Items.Find(ItemId).Price;
             order.Status = Order.AllStatus[2];
+            var stock = db.Quantities.Where(a => a.ItemId == ItemId && a.BranchId == order.BranchId).SingleOrDefault();
+            if (stock == null || stock.ItemQuantity < order.Quantity)
+            {
+                ModelState.AddModelError("Quantity", "Not enough in stock at this branch.");
+                return Buy();
+            }
             Session["Order"] = order;
 
             var item = db.Items.Find(order.ItemId);
@@ -115,10 +124,12 @@ namespace WebApplication1.Controllers
         public ActionResult Pay()
         {
             Order order = (Order)Session["Order"];
+            if (order == null) return RedirectToAction("Index");
             db.Orders.Add(order);
             var q = db.Quantities.Where(a => a.ItemId == order.ItemId && a.BranchId == order.BranchId).SingleOrDefault();
             q.ItemQuantity -= order.Quantity;
             db.SaveChanges();
+            Session["Order"] = null;
             SendMail(order.Id, order.UserId);
             ViewBag.Result = "Added";
             return View("Buy");
@@ -127,7 +138,7 @@ namespace WebApplication1.Controllers
         {
             var user = db.Users.Find(userId);
             System.Net.Mail.MailMessage m = new System.Net.Mail.MailMessage();
-            System.Net.NetworkCredential loginInfo = new System.Net.NetworkCredential("orders@shop.example", "SMTP_PASSWORD");
+            System.Net.NetworkCredential loginInfo = new System.Net.NetworkCredential("orders@shop.example", System.Web.Configuration.WebConfigurationManager.AppSettings["OrdersMailPassword"]);
             m.From = new System.Net.Mail.MailAddress("orders@shop.example");
             m.To.Add(new System.Net.Mail.MailAddress(user.Email));
             m.Subject = "Your order details";
@@ -139,6 +150,16 @@ namespace WebApplication1.Controllers
             System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient();
             smtp.Credentials = loginInfo;
             smtp.Send(m);
+            smtp.Dispose();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }
