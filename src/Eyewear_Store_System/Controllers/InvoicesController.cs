@@ -95,14 +95,14 @@ namespace Eyewear_Store_System.Controllers
         public ContentResult GetItemByModel(string model)
         {
             var items = db.Items.Where(a => a.ModelNumber.Contains(model));
-            var my_items = items.Select(a => new { ModelNumber = a.ModelNumber,
+            var my_item = items.Select(a => new { ModelNumber = a.ModelNumber,
                                                 BrandName = a.BrandName,
                                                  Price = a.Price,
                                                  Id = a.Id,
                                                  Color=a.Color,
                                                  ItemType =a.ItemType.CategoryName}).OrderBy(a => a.ModelNumber.Length).FirstOrDefault();
 
-            string resultText = Newtonsoft.Json.JsonConvert.SerializeObject(my_items, Formatting.None,
+            string resultText = Newtonsoft.Json.JsonConvert.SerializeObject(my_item, Formatting.None,
                          new JsonSerializerSettings()
                          {
                              ReferenceLoopHandling = ReferenceLoopHandling.Ignore
@@ -139,7 +139,7 @@ namespace Eyewear_Store_System.Controllers
                                                     Addition = a.Addition ,
                                                     IsRightEye =a.IsRightEye}); 
 
-            var joind = db.Items
+            var invoiceItems = db.Items
                 .Join(db.InvoiceItems, item => item.Id, invoiceitem => invoiceitem.ItemId,
                 (item, invoiceitem) => new
                 {
@@ -153,25 +153,25 @@ namespace Eyewear_Store_System.Controllers
                     InvoiceId = invoiceitem.InvoiceId
                 }).Where(a => a.InvoiceId == id);
 
-            string resultText2 = Newtonsoft.Json.JsonConvert.SerializeObject(invoice, Formatting.None,
+            string invoiceText = Newtonsoft.Json.JsonConvert.SerializeObject(invoice, Formatting.None,
                          new JsonSerializerSettings()
                          {
                              ReferenceLoopHandling = ReferenceLoopHandling.Ignore
                          });
 
-            string resultText3 = Newtonsoft.Json.JsonConvert.SerializeObject(eyesresult, Formatting.None,
+            string eyesText = Newtonsoft.Json.JsonConvert.SerializeObject(eyesresult, Formatting.None,
                             new JsonSerializerSettings()
                             {
                                 ReferenceLoopHandling = ReferenceLoopHandling.Ignore
                             });
 
-            string resultText4 = Newtonsoft.Json.JsonConvert.SerializeObject(joind, Formatting.None,
+            string itemsText = Newtonsoft.Json.JsonConvert.SerializeObject(invoiceItems, Formatting.None,
                            new JsonSerializerSettings()
                            {
                                ReferenceLoopHandling = ReferenceLoopHandling.Ignore
                            });
 
-            string resultText = resultText2.Substring(0, resultText2.Length - 1) + ", \"Eyes\": " + resultText3 + ",\"Items\": " + resultText4 + "}";
+            string resultText = invoiceText.Substring(0, invoiceText.Length - 1) + ", \"Eyes\": " + eyesText + ",\"Items\": " + itemsText + "}";
             return Content(resultText, "application/json");
         }
         
@@ -229,22 +229,16 @@ namespace Eyewear_Store_System.Controllers
         public ActionResult Search(string ClientName ,string ClientPhoneNumber, string FromDate
             ,string ToDate ,string BranchId , string InsuranceId , int? InvoiceId)
         {
-            var DbQuery_ClientName = ClientName;
-            var DbQuery_ClientPhone = ClientPhoneNumber;
-            var DbQuery_InsuranceId = InsuranceId;
-            var DbQuery_InvoiceId = InvoiceId;
-            string DbQuery_BranchId;
-
             List<Invoice> invoices = new List<Invoice>();
             DateTime fDate = (FromDate ==  "") ? new DateTime(2018, 1, 1) : Convert.ToDateTime(FromDate) ;
             DateTime tDate = (ToDate == "") ? new DateTime(2060, 12, 31) : Convert.ToDateTime(ToDate);
-            List<int> DbQuery_InvoiceIds;
+            List<int> InvoiceIds;
 
 
-            if (!DbQuery_InvoiceId.HasValue)
-                DbQuery_InvoiceIds = db.Invoices.Select(a => a.Id).ToList();
+            if (!InvoiceId.HasValue)
+                InvoiceIds = db.Invoices.Select(a => a.Id).ToList();
             else
-                DbQuery_InvoiceIds = db.Invoices.Where(a => a.Id == DbQuery_InvoiceId).Select(a => a.Id).ToList();
+                InvoiceIds = db.Invoices.Where(a => a.Id == InvoiceId).Select(a => a.Id).ToList();
 
 
             if (User.IsInRole("Employees"))
@@ -252,20 +246,19 @@ namespace Eyewear_Store_System.Controllers
                 string id = User.Identity.GetUserId();
                 int? User_BranchId = db.Users.Find(id).BranchId;
                 invoices = db.Invoices.Where(a => a.BranchId == User_BranchId && 
-                                                    a.ClientName.Contains(DbQuery_ClientName) && 
-                                                    a.ClientPhoneNumber.Contains(DbQuery_ClientPhone) && 
-                                                    (DbQuery_InsuranceId == "" || a.Insurance.Id.ToString() == DbQuery_InsuranceId)
-                                                    && DbQuery_InvoiceIds.Contains(a.Id)
+                                                    a.ClientName.Contains(ClientName) && 
+                                                    a.ClientPhoneNumber.Contains(ClientPhoneNumber) && 
+                                                    (InsuranceId == "" || a.Insurance.Id.ToString() == InsuranceId)
+                                                    && InvoiceIds.Contains(a.Id)
                                                     && a.Date > fDate && a.Date < tDate).ToList();
             }
             else
             {
-                DbQuery_BranchId = BranchId;
-                invoices = db.Invoices.Where(a => (DbQuery_BranchId == "" || a.BranchId.ToString() == DbQuery_BranchId) && 
-                                                    a.ClientName.Contains(DbQuery_ClientName) && 
-                                                    a.ClientPhoneNumber.Contains(DbQuery_ClientPhone) && 
-                                                    (DbQuery_InsuranceId == "" || a.Insurance.Id.ToString() == DbQuery_InsuranceId)
-                                                    && DbQuery_InvoiceIds.Contains(a.Id)
+                invoices = db.Invoices.Where(a => (BranchId == "" || a.BranchId.ToString() == BranchId) && 
+                                                    a.ClientName.Contains(ClientName) && 
+                                                    a.ClientPhoneNumber.Contains(ClientPhoneNumber) && 
+                                                    (InsuranceId == "" || a.Insurance.Id.ToString() == InsuranceId)
+                                                    && InvoiceIds.Contains(a.Id)
                                                     && a.Date > fDate && a.Date < tDate).ToList();
             }
 
