@@ -21,8 +21,8 @@ namespace Eyewear_Store_System.Controllers
         public ActionResult GetOrdersByUser()
         {
             var UserId = User.Identity.GetUserId();
-          var c = db.Orders.Where( a=> a.UserId == UserId);
-            return View(c.ToList());
+          var orders = db.Orders.Where( a=> a.UserId == UserId);
+            return View(orders.ToList());
         }
 
 
@@ -154,8 +154,8 @@ namespace Eyewear_Store_System.Controllers
                 if (User.IsInRole("Employees"))
             {
                 var id = User.Identity.GetUserId();
-                var BranchId1 = db.Users.Find(id).BranchId;
-                orders = db.Orders.Where(a => a.BranchId == BranchId1 && a.User.UserName.Contains(UserName) && a.Item.ModelNumber.Contains(ModelNumber) && a.Status.Contains(AllStatus) && (OrderIds.Contains(a.Id)) && a.Date > fDate && a.Date < tDate).ToList();
+                var User_BranchId = db.Users.Find(id).BranchId;
+                orders = db.Orders.Where(a => a.BranchId == User_BranchId && a.User.UserName.Contains(UserName) && a.Item.ModelNumber.Contains(ModelNumber) && a.Status.Contains(AllStatus) && (OrderIds.Contains(a.Id)) && a.Date > fDate && a.Date < tDate).ToList();
             }
             else
             {
