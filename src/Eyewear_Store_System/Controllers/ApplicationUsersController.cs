@@ -126,14 +126,14 @@ namespace Eyewear_Store_System.Controllers
             {
                 
                 var branch = db.Branches.Where(a => a.BranchName == searchName).SingleOrDefault();
-                var Branch = db.Users.Where(a=>a.BranchId == branch.Id).ToList();
-                result.AddRange(Branch);
+                var branchUsers = db.Users.Where(a=>a.BranchId == branch.Id).ToList();
+                result.AddRange(branchUsers);
             }
             if (db.Roles.Select(a => a.Name).Contains(searchName))
             {
-                var UserType = db.Roles.Where(a => a.Name == searchName).SingleOrDefault();
-                var Roles = db.Users.Where(a => a.Roles.Select(b=> b.RoleId).Contains (UserType.Id)).ToList();
-                result.AddRange(Roles);
+                var role = db.Roles.Where(a => a.Name == searchName).SingleOrDefault();
+                var roleUsers = db.Users.Where(a => a.Roles.Select(b=> b.RoleId).Contains (role.Id)).ToList();
+                result.AddRange(roleUsers);
                 
             }
             return View("Index",result);
