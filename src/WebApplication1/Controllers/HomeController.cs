@@ -50,22 +50,22 @@ namespace WebApplication1.Controllers
         {
             if (ModelState.IsValid)
             {
-                System.Net.Mail.MailMessage m = new System.Net.Mail.MailMessage();
+                System.Net.Mail.MailMessage mail = new System.Net.Mail.MailMessage();
                 System.Net.NetworkCredential loginInfo = new System.Net.NetworkCredential("orders@shop.example", System.Web.Configuration.WebConfigurationManager.AppSettings["OrdersMailPassword"]);
-                m.From = new System.Net.Mail.MailAddress(contact.Email);
-                m.To.Add(new System.Net.Mail.MailAddress("orders@shop.example"));
-                m.Subject = contact.Subject;
-                m.IsBodyHtml = true;
+                mail.From = new System.Net.Mail.MailAddress(contact.Email);
+                mail.To.Add(new System.Net.Mail.MailAddress("orders@shop.example"));
+                mail.Subject = contact.Subject;
+                mail.IsBodyHtml = true;
                 string body = "Name : " + contact.Name + "<br>"
                     + "Email : " + contact.Email + "<br>"
                     + "Subject : " + contact.Subject + "<br>"
                     + "content : " + contact.Message + "";
-                m.Body = body;
+                mail.Body = body;
                 System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient();
                 smtp.Credentials = loginInfo;
                 try
                 {
-                    smtp.Send(m);
+                    smtp.Send(mail);
                     smtp.Dispose();
                     ViewBag.Result = "Sent";
                     return View();
@@ -126,8 +126,8 @@ namespace WebApplication1.Controllers
             Order order = (Order)Session["Order"];
             if (order == null) return RedirectToAction("Index");
             db.Orders.Add(order);
-            var q = db.Quantities.Where(a => a.ItemId == order.ItemId && a.BranchId == order.BranchId).SingleOrDefault();
-            q.ItemQuantity -= order.Quantity;
+            var stock = db.Quantities.Where(a => a.ItemId == order.ItemId && a.BranchId == order.BranchId).SingleOrDefault();
+            stock.ItemQuantity -= order.Quantity;
             db.SaveChanges();
             Session["Order"] = null;
             SendMail(order.Id, order.UserId);
@@ -137,19 +137,19 @@ namespace WebApplication1.Controllers
         public void SendMail(int orderId, string userId)
         {
             var user = db.Users.Find(userId);
-            System.Net.Mail.MailMessage m = new System.Net.Mail.MailMessage();
+            System.Net.Mail.MailMessage mail = new System.Net.Mail.MailMessage();
             System.Net.NetworkCredential loginInfo = new System.Net.NetworkCredential("orders@shop.example", System.Web.Configuration.WebConfigurationManager.AppSettings["OrdersMailPassword"]);
-            m.From = new System.Net.Mail.MailAddress("orders@shop.example");
-            m.To.Add(new System.Net.Mail.MailAddress(user.Email));
-            m.Subject = "Your order details";
-            m.IsBodyHtml = true;
+            mail.From = new System.Net.Mail.MailAddress("orders@shop.example");
+            mail.To.Add(new System.Net.Mail.MailAddress(user.Email));
+            mail.Subject = "Your order details";
+            mail.IsBodyHtml = true;
             string body = "Your order number is: " + orderId + ""
                 + "<br>You can check your order status from your account"
                 + "<br>Thanks for your shopping.";
-            m.Body = body;
+            mail.Body = body;
             System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient();
             smtp.Credentials = loginInfo;
-            smtp.Send(m);
+            smtp.Send(mail);
             smtp.Dispose();
         }
 
